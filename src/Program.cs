@@ -10,6 +10,7 @@ namespace ProxyTask
         static ILog log;
         static void Main(string[] args)
         {
+            LogHelper.Log4NetInit();
             log = LogHelper.Log();
             // The job runs on a separate foreground thread.
             Thread thread = new Thread(RunProxyTask);

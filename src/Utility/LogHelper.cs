@@ -15,7 +15,7 @@ namespace ProxyTask.Utility
         {
             try
             {
-                  XmlConfigurator.ConfigureAndWatch(new System.IO.FileInfo(AppInfo.BasePath + @"\config.txt"));
+                  XmlConfigurator.ConfigureAndWatch(new System.IO.FileInfo(System.IO.Path.Combine(AppInfo.BasePath, "config.txt")));
             }
             catch (Exception ex)
             {
