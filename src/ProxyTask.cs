@@ -3,6 +3,7 @@ using log4net;
 using ProxyTask.Utility;
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Linq;
 using System.Timers;
 using System.Xml;
@@ -18,6 +19,15 @@ namespace ProxyTask
         public Timer timer;
         private static ILog log;
         private string filePath;
+
+        public ProxyTask()
+        {
+            log = LogHelper.Log();
+            filePath = ConfigurationManager.AppSettings["XmlPath"];
+            timer = new Timer(Convert.ToDouble(ConfigurationManager.AppSettings["Interval"]));
+            timer.Elapsed += timer_Elapsed;
+            timer.Start();
+        }
 
         /// <summary>
         /// Timer handler. Exceptions are logged here so a failing pass does not escape the Elapsed
