@@ -132,6 +132,7 @@ namespace ProxyTask
 
 					if (((hourInt >= 0) && hourInt < 24 && (minuteInt >= 0) && (minuteInt < 60)) == false)
 					{
+						xList.Add(classs);
 						continue;
 					}
 
@@ -176,10 +177,10 @@ namespace ProxyTask
 						DateTime dateTime;
 						DateTime.TryParse(date, out dateTime);
 						log.Info($"CDR yapÄ±lacak vakit: {date}");
-						// A set time of 09:00 matches any tick from 08:50 through 09:09, so a plan
-						// can run up to 10 minutes early. The 10-minute LastExecDate check above
-						// stops a second run inside this window.
-						if (dateTime <= DateTime.Now.AddMinutes(10) &&
+						// A set time of 09:00 matches any tick from 09:00 through 09:09, so a plan
+						// runs from its set time to nine minutes after it. The 10-minute
+						// LastExecDate check above stops a second run inside this window.
+						if (dateTime <= DateTime.Now &&
 							dateTime >= DateTime.Now.AddMinutes(-9))
 						{
 							// Only "Cdr" and "Firewall" run a plan. Any other PlanType is written
