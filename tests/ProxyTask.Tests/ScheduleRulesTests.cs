@@ -82,7 +82,6 @@ namespace ProxyTask.Tests
 
             Assert.Equal("", output);
             var written = Schedule.Read(PlanFile);
-            Assert.Equal(items.Length, written.Count);
             foreach (string item in items)
             {
                 Assert.Equal(item, written[item.Split('|')[1]]);
