@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -25,6 +26,11 @@ namespace ProxyTask.Tests
             }
             File.WriteAllText(path, xml.Append("</Items>").ToString());
         }
+
+        /// <summary>The hour and minute, "HH|mm", of the given number of minutes from now.</summary>
+        public static string At(int minutes) => DateTime.Now.AddMinutes(minutes).ToString("HH|mm");
+
+        public static string LastExecDate(string item) => item.Split('|')[3];
 
         /// <summary>Reads every item back in the same form, keyed by plan name.</summary>
         public static Dictionary<string, string> Read(string path)

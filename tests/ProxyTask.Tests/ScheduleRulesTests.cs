@@ -30,14 +30,12 @@ namespace ProxyTask.Tests
             return output.ToString();
         }
 
-        static string At(int minutes) => DateTime.Now.AddMinutes(minutes).ToString("HH|mm");
-
-        static string Stamp(string name) => Schedule.Read(PlanFile)[name].Split('|')[3];
+        static string Stamp(string name) => Schedule.LastExecDate(Schedule.Read(PlanFile)[name]);
 
         [Fact]
         public void DuePlansRunTheirPlanAndAreStamped()
         {
-            Schedule.Write(PlanFile, $"Cdr|cdr|true||Daily||{At(0)}", $"Firewall|fw|true||Daily||{At(0)}");
+            Schedule.Write(PlanFile, $"Cdr|cdr|true||Daily||{Schedule.At(0)}", $"Firewall|fw|true||Daily||{Schedule.At(0)}");
 
             string output = RunPass();
 
@@ -52,10 +50,10 @@ namespace ProxyTask.Tests
         {
             int weekday = (int)DateTime.Now.DayOfWeek, day = DateTime.Now.Day;
             Schedule.Write(PlanFile,
-                $"Cdr|week today|true||Weekly|{(weekday + 1) % 7},{weekday}|{At(0)}",
-                $"Cdr|week other|true||Weekly|{(weekday + 1) % 7}|{At(0)}",
-                $"Cdr|month today|true||Monthly|{day % 28 + 1},{day}|{At(0)}",
-                $"Cdr|month other|true||Monthly|{day % 28 + 1}|{At(0)}");
+                $"Cdr|week today|true||Weekly|{(weekday + 1) % 7},{weekday}|{Schedule.At(0)}",
+                $"Cdr|week other|true||Weekly|{(weekday + 1) % 7}|{Schedule.At(0)}",
+                $"Cdr|month today|true||Monthly|{day % 28 + 1},{day}|{Schedule.At(0)}",
+                $"Cdr|month other|true||Monthly|{day % 28 + 1}|{Schedule.At(0)}");
 
             RunPass();
 
@@ -70,10 +68,10 @@ namespace ProxyTask.Tests
         {
             string[] items =
             {
-                $"Cdr|inactive|false||Daily||{At(0)}",
-                $"Cdr|ran lately|true|{DateTime.Now.AddMinutes(-2):dd.MM.yyyy HH:mm:ss}|Daily||{At(-1)}",
-                $"Backup|other type|true||Daily||{At(0)}",
-                $"Cdr|ahead|true||Daily||{At(5)}",
+                $"Cdr|inactive|false||Daily||{Schedule.At(0)}",
+                $"Cdr|ran lately|true|{DateTime.Now.AddMinutes(-2):dd.MM.yyyy HH:mm:ss}|Daily||{Schedule.At(-1)}",
+                $"Backup|other type|true||Daily||{Schedule.At(0)}",
+                $"Cdr|ahead|true||Daily||{Schedule.At(5)}",
                 "Firewall|bad hour|true||Daily||24|00",
             };
             Schedule.Write(PlanFile, items);

@@ -21,7 +21,7 @@ namespace ProxyTask.Tests
             File.WriteAllText(Path.Combine(dir, "ProxyTask.dll.config"), "<configuration><appSettings>" +
                 "<add key='XmlPath' value='Schedule.xml'/><add key='Interval' value='500'/></appSettings></configuration>");
             string schedule = Path.Combine(dir, "Schedule.xml");
-            string now = DateTime.Now.ToString("HH|mm");
+            string now = Schedule.At(0);
             string inactive = $"Cdr|off|false||Daily||{now}";
             Schedule.Write(schedule, $"Cdr|cdr|true||Daily||{now}", $"Firewall|fw|true||Daily||{now}", inactive);
 
@@ -37,7 +37,7 @@ namespace ProxyTask.Tests
             process.BeginOutputReadLine();
 
             Dictionary<string, string> items = null;
-            for (int i = 0; i < 150 && (items == null || items["cdr"].Split('|')[3] == ""); i++)
+            for (int i = 0; i < 150 && (items == null || Schedule.LastExecDate(items["cdr"]) == ""); i++)
             {
                 Thread.Sleep(200);
                 try { items = Schedule.Read(schedule); } catch (Exception) { } // the program may be writing it
@@ -53,8 +53,8 @@ namespace ProxyTask.Tests
             Assert.Contains("INFO  Loggering - XML incleniyor...", console);
             Assert.Contains("ExecPlan: plan 0", console);
             Assert.Contains("ExecPlan: plan 1", console);
-            Assert.NotEqual("", items["cdr"].Split('|')[3]);
-            Assert.NotEqual("", items["fw"].Split('|')[3]);
+            Assert.NotEqual("", Schedule.LastExecDate(items["cdr"]));
+            Assert.NotEqual("", Schedule.LastExecDate(items["fw"]));
             Assert.Equal(inactive, items["off"]);
         }
     }
