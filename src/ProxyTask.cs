@@ -4,6 +4,7 @@ using ProxyTask.Utility;
 using System;
 using System.Collections.Generic;
 using System.Configuration;
+using System.Globalization;
 using System.Linq;
 using System.Timers;
 using System.Xml;
@@ -19,6 +20,9 @@ namespace ProxyTask
         public Timer timer;
         private static ILog log;
         private string filePath;
+        // Dates in the schedule are written and read as Turkish dates (dd.MM.yyyy), whatever the
+        // culture the program runs under.
+        private static readonly CultureInfo dateCulture = CultureInfo.GetCultureInfo("tr-TR");
 
         public ProxyTask()
         {
@@ -153,11 +157,11 @@ namespace ProxyTask
 						day2 = days2.Contains(System.DateTime.Now.Day);
 					}
 
-					// LastExecDate is parsed with the current culture. It is written in the format
-					// shown below, so both must agree.
+					// LastExecDate is parsed with dateCulture, which also writes it in the format
+					// shown below.
 					if (!string.IsNullOrWhiteSpace(lastExecDate))
 					{
-						DateTime lastExecDate2 = Convert.ToDateTime(lastExecDate);
+						DateTime lastExecDate2 = Convert.ToDateTime(lastExecDate, dateCulture);
 						// A plan that ran within the last 10 minutes is kept as it is and not run
 						// again. For example, a run at 09:02 is skipped on a 09:08 tick, because
 						// 09:12 >= 09:08.
@@ -173,9 +177,9 @@ namespace ProxyTask
 						// Builds today's date plus the set time, for example "05.03.2024 9:0". If
 						// TryParse fails, dateTime stays DateTime.MinValue, which fails the lower
 						// bound below, so the plan does not run.
-						var date = $"{DateTime.Now.Date.ToString("dd.MM.yyyy")} {hour}:{minute}";
+						var date = $"{DateTime.Now.Date.ToString("dd.MM.yyyy", dateCulture)} {hour}:{minute}";
 						DateTime dateTime;
-						DateTime.TryParse(date, out dateTime);
+						DateTime.TryParse(date, dateCulture, DateTimeStyles.None, out dateTime);
 						log.Info($"CDR yapÄ±lacak vakit: {date}");
 						// A set time of 09:00 matches any tick from 09:00 through 09:09, so a plan
 						// runs from its set time to nine minutes after it. The 10-minute
@@ -192,14 +196,14 @@ namespace ProxyTask
 									proxyInfo.ExecPlan(0);
 									// The stored run time feeds the duplicate check on later
 									// passes.
-									classs.LastExecDate = DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss");
+									classs.LastExecDate = DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss", dateCulture);
 									log.Info("planName: " + planName + ", LastExecDate:" + classs.LastExecDate);
 									break;
 
 								case "Firewall":
 									log.Info("aktif!, planName= "+planName);
 									proxyInfo.ExecPlan(1);
-									classs.LastExecDate = DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss");
+									classs.LastExecDate = DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss", dateCulture);
 									log.Info("planName: " + planName + ", LastExecDate:" + classs.LastExecDate);
 									break;
 

@@ -18,10 +18,10 @@ namespace ProxyTask.Tests
             AppDomain.CurrentDomain.SetData("APP_CONFIG_FILE", config);
         }
 
-        /// <summary>Runs one pass over PlanFile under tr-TR and returns what the plans printed.</summary>
+        /// <summary>Runs one pass over PlanFile under a month-first culture and returns what the plans printed.</summary>
         static string RunPass()
         {
-            CultureInfo.CurrentCulture = new CultureInfo("tr-TR");
+            CultureInfo.CurrentCulture = new CultureInfo("en-US");
             var output = new StringWriter();
             Console.SetOut(output);
             var task = new ProxyTask();
@@ -35,14 +35,14 @@ namespace ProxyTask.Tests
         [Fact]
         public void DuePlansRunTheirPlanAndAreStamped()
         {
-            Schedule.Write(PlanFile, $"Cdr|cdr|true||Daily||{Schedule.At(0)}", $"Firewall|fw|true||Daily||{Schedule.At(0)}");
+            Schedule.Write(PlanFile, $"Cdr|cdr|true||Daily||{Schedule.At(0)}", $"Firewall|fw|true|25.01.2026 09:00:00|Daily||{Schedule.At(0)}");
 
             string output = RunPass();
 
             Assert.Contains("plan 0", output);
             Assert.Contains("plan 1", output);
             Assert.True((DateTime.Now - DateTime.Parse(Stamp("cdr"), new CultureInfo("tr-TR"))).TotalMinutes < 1);
-            Assert.NotEqual("", Stamp("fw"));
+            Assert.NotEqual("25.01.2026 09:00:00", Stamp("fw"));
         }
 
         [Fact]

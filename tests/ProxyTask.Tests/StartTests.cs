@@ -29,8 +29,6 @@ namespace ProxyTask.Tests
             {
                 WorkingDirectory = dir, RedirectStandardInput = true, RedirectStandardOutput = true
             };
-            start.Environment["LANG"] = "tr_TR.UTF-8";
-            start.Environment.Remove("LC_ALL");
             using Process process = Process.Start(start);
             var output = new StringBuilder();
             process.OutputDataReceived += (sender, e) => { lock (output) output.AppendLine(e.Data); };
