@@ -75,7 +75,7 @@ namespace ProxyTask
 				List<XMLClass> xList = new List<XMLClass>();
 				foreach (XmlNode xn in xnl)
 				{
-					XMLClass classs = new XMLClass();
+					XMLClass item = new XMLClass();
 					XmlElement xe = (XmlElement)xn;
 					// Each Item must have these child elements with these attributes. If one is
 					// missing, an exception ends the whole pass before anything is written.
@@ -97,14 +97,14 @@ namespace ProxyTask
 					int hourInt;
 					int minuteInt;
 
-					classs.PlanType = planType;
-					classs.PlanName = planName;
-					classs.TimeType = timeType;
-					classs.IsActive = isActive;
-					classs.Day = day;
-					classs.Hour = hour;
-					classs.Minute = minute;
-					classs.LastExecDate = lastExecDate;
+					item.PlanType = planType;
+					item.PlanName = planName;
+					item.TimeType = timeType;
+					item.IsActive = isActive;
+					item.Day = day;
+					item.Hour = hour;
+					item.Minute = minute;
+					item.LastExecDate = lastExecDate;
 
 					// Incomplete or inactive plans are still added to the list, so the rewrite
 					// keeps them unchanged.
@@ -113,21 +113,21 @@ namespace ProxyTask
 						String.IsNullOrWhiteSpace(timeType) ||
 						string.IsNullOrWhiteSpace(isActive) || !isActive.Equals("true"))
 					{
-						xList.Add(classs);
+						xList.Add(item);
 						continue;
 					}
 
 					string[] days = day.Split(',');
-					int[] days2 = new int[days.Length];
+					int[] dayNumbers = new int[days.Length];
 					for (int i = 0; i < days.Length; i++)
 					{
 						if (string.IsNullOrWhiteSpace(days[i]))
 						{
 							continue;
 						}
-						days2[i] = Convert.ToInt32(days[i]);
+						dayNumbers[i] = Convert.ToInt32(days[i]);
 					}
-					bool day2 = false;
+					bool isRunDay = false;
 
 					// If parsing fails, the value stays 0, so an unreadable hour or minute counts
 					// as 00.
@@ -136,43 +136,43 @@ namespace ProxyTask
 
 					if (((hourInt >= 0) && hourInt < 24 && (minuteInt >= 0) && (minuteInt < 60)) == false)
 					{
-						xList.Add(classs);
+						xList.Add(item);
 						continue;
 					}
 
 					if (timeType == "Daily")
 					{
-						day2 = true;
+						isRunDay = true;
 					}
 					else if (timeType == "Weekly")
 					{
 						// DayOfWeek numbers run from Sunday = 0 to Saturday = 6. For example, Day
 						// "1,3" means Monday and Wednesday.
-						day2 = days2.Contains((int)System.DateTime.Now.DayOfWeek);
+						isRunDay = dayNumbers.Contains((int)System.DateTime.Now.DayOfWeek);
 					}
 					else if (timeType == "Monthly")
 					{
 						// Monthly compares against the day of the month (1–31). For example, Day
 						// "1,15" runs on the 1st and the 15th.
-						day2 = days2.Contains(System.DateTime.Now.Day);
+						isRunDay = dayNumbers.Contains(System.DateTime.Now.Day);
 					}
 
 					// LastExecDate is parsed with dateCulture, which also writes it in the format
 					// shown below.
 					if (!string.IsNullOrWhiteSpace(lastExecDate))
 					{
-						DateTime lastExecDate2 = Convert.ToDateTime(lastExecDate, dateCulture);
+						DateTime lastExecTime = Convert.ToDateTime(lastExecDate, dateCulture);
 						// A plan that ran within the last 10 minutes is kept as it is and not run
 						// again. For example, a run at 09:02 is skipped on a 09:08 tick, because
 						// 09:12 >= 09:08.
-						if (lastExecDate2.AddMinutes(10) >= DateTime.Now)
+						if (lastExecTime.AddMinutes(10) >= DateTime.Now)
 						{
-							xList.Add(classs);
+							xList.Add(item);
 							continue;
 						}
 					}
 
-					if (day2)
+					if (isRunDay)
 					{
 						// Builds today's date plus the set time, for example "05.03.2024 9:0". If
 						// TryParse fails, dateTime stays DateTime.MinValue, which fails the lower
@@ -196,15 +196,15 @@ namespace ProxyTask
 									proxyInfo.ExecPlan(0);
 									// The stored run time feeds the duplicate check on later
 									// passes.
-									classs.LastExecDate = DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss", dateCulture);
-									log.Info("planName: " + planName + ", LastExecDate:" + classs.LastExecDate);
+									item.LastExecDate = DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss", dateCulture);
+									log.Info("planName: " + planName + ", LastExecDate:" + item.LastExecDate);
 									break;
 
 								case "Firewall":
 									log.Info("aktif!, planName= "+planName);
 									proxyInfo.ExecPlan(1);
-									classs.LastExecDate = DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss", dateCulture);
-									log.Info("planName: " + planName + ", LastExecDate:" + classs.LastExecDate);
+									item.LastExecDate = DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss", dateCulture);
+									log.Info("planName: " + planName + ", LastExecDate:" + item.LastExecDate);
 									break;
 
 								default:
@@ -213,7 +213,7 @@ namespace ProxyTask
 						}
 					}
 
-					xList.Add(classs);
+					xList.Add(item);
 				}
 
 				// The file is replaced by the items in the list, in their original order.
