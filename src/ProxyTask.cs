@@ -89,8 +89,7 @@ namespace ProxyTask
 
 					// Day, Hour and Minute are read from inside TimeType, matching the layout
 					// CreateXMLFile writes.
-					XmlNode node = xe.GetElementsByTagName("TimeType")[0];
-					XmlElement element = (XmlElement)node;
+					XmlElement element = (XmlElement)xe.GetElementsByTagName("TimeType")[0];
 					string day = element.GetElementsByTagName("Day")[0].Attributes["Day"].Value.ToString();
 					string hour = element.GetElementsByTagName("Hour")[0].Attributes["Hour"].Value.ToString();
 					string minute = element.GetElementsByTagName("Minute")[0].Attributes["Minute"].Value.ToString();
@@ -148,13 +147,13 @@ namespace ProxyTask
 					{
 						// DayOfWeek numbers run from Sunday = 0 to Saturday = 6. For example, Day
 						// "1,3" means Monday and Wednesday.
-						isRunDay = dayNumbers.Contains((int)System.DateTime.Now.DayOfWeek);
+						isRunDay = dayNumbers.Contains((int)DateTime.Now.DayOfWeek);
 					}
 					else if (timeType == "Monthly")
 					{
 						// Monthly compares against the day of the month (1–31). For example, Day
 						// "1,15" runs on the 1st and the 15th.
-						isRunDay = dayNumbers.Contains(System.DateTime.Now.Day);
+						isRunDay = dayNumbers.Contains(DateTime.Now.Day);
 					}
 
 					// LastExecDate is parsed with dateCulture, which also writes it in the format
